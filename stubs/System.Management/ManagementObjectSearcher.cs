@@ -25,7 +25,7 @@ namespace System.Management
                 int equals = line.IndexOf('=');
                 if (line.StartsWith("["))
                 {
-                    inClass = string.Equals(line.Trim('[', ']', ' '), className, StringComparison.OrdinalIgnoreCase);
+                    inClass = line.Trim('[', ']') == className;
                     if (inClass)
                         instances.Add(new ManagementObject());
                 }
@@ -40,7 +40,7 @@ namespace System.Management
 
     public class ManagementObject
     {
-        internal readonly Dictionary<string, string> properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        internal readonly Dictionary<string, string> properties = new Dictionary<string, string>();
 
         public object this[string propertyName]
         {
