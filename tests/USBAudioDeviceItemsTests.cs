@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace iTuner.Tests
@@ -49,9 +51,18 @@ DeviceID=USB\VID_046D&PID_0A44\5&5
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, Repository);
+            string pipe = path + ".pipe";
+            Process.Start("mkfifo", pipe).WaitForExit();
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", pipe);
+            Task<USBAudioDeviceItems> first = Task.Run(() => USBAudioDeviceItems.USBDevices);
+            Process enumeration = Process.Start(new ProcessStartInfo("sh", "-c \"exec 3>" + pipe + " && echo && cat >&3\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            enumeration.StandardOutput.ReadLine();
+            Assert.False(Task.Factory.StartNew(() => USBAudioDeviceItems.USBDevices, TaskCreationOptions.LongRunning).Wait(500));
             Environment.SetEnvironmentVariable("WMI_REPOSITORY", path);
+            enumeration.StandardInput.Write(Repository);
+            enumeration.StandardInput.Close();
 
-            USBAudioDeviceItems devices = USBAudioDeviceItems.USBDevices;
+            USBAudioDeviceItems devices = first.Result;
 
             Assert.Equal(new Dictionary<string, string>
             {

@@ -35,7 +35,7 @@ namespace iTuner
                         {
                             if (instane == null)
                             {
-                                instane = new USBAudioDeviceItems();
+                                USBAudioDeviceItems items = new USBAudioDeviceItems();
                               
                              
                                 
@@ -68,8 +68,8 @@ namespace iTuner
                                                         string productID = audioDeviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[1];
 
 
-                                                        if (!instane.ContainsKey(audioName))
-                                                            instane.Add(audioName, audioDeviceID);
+                                                        if (!items.ContainsKey(audioName))
+                                                            items.Add(audioName, audioDeviceID);
 
                                                     }
                                                 }
@@ -80,6 +80,7 @@ namespace iTuner
                                         }
                                     }
                                 }
+                                instane = items;
 
 
 
