@@ -64,10 +64,6 @@ namespace iTuner
                                                     string deviceID = mo["DeviceID"].ToString();
                                                     if (deviceID.Split(new[] { '\\' }).Length == 3 && deviceID.Split(new[] { '\\' })[1].Split(new[] { '&' }).Length == 2 && audioDeviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[0] == deviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[0] && audioDeviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[1] == deviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[1])
                                                     {
-                                                        string vendorID = audioDeviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[0];
-                                                        string productID = audioDeviceID.Split(new[] { '\\' })[1].Split(new[] { '&' })[1];
-
-
                                                         if (!items.ContainsKey(audioName))
                                                             items.Add(audioName, audioDeviceID);
 
