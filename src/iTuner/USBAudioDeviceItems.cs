@@ -18,7 +18,7 @@ namespace iTuner
 
         private static readonly object devices = new object();
 
-        private static volatile USBAudioDeviceItems instane = null;
+        private static volatile USBAudioDeviceItems instance = null;
      
 
         public static USBAudioDeviceItems USBDevices
@@ -29,11 +29,11 @@ namespace iTuner
                 System.Threading.Mutex m = new System.Threading.Mutex();
                 m.WaitOne();
 
-                    if (instane == null)
+                    if (instance == null)
                     {
                         lock (devices)
                         {
-                            if (instane == null)
+                            if (instance == null)
                             {
                                 USBAudioDeviceItems items = new USBAudioDeviceItems();
                               
@@ -76,7 +76,7 @@ namespace iTuner
                                         }
                                     }
                                 }
-                                instane = items;
+                                instance = items;
 
 
 
@@ -86,7 +86,7 @@ namespace iTuner
                     }
 
                 m.Close();
-                return instane;
+                return instance;
 
 
             }
