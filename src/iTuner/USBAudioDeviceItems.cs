@@ -39,15 +39,15 @@ namespace iTuner
                               
                              
                                 
-                                ManagementObjectSearcher sfsrc = new ManagementObjectSearcher(
+                                ManagementObjectSearcher soundSearcher = new ManagementObjectSearcher(
                                            "Select * From Win32_SoundDevice");
-                            ManagementObjectSearcher dfsrc = new ManagementObjectSearcher(
+                            ManagementObjectSearcher usbSearcher = new ManagementObjectSearcher(
                                            "Select * From CIM_USBDevice");
 
 
 
 
-                                foreach (ManagementObject sd in sfsrc.Get())
+                                foreach (ManagementObject sd in soundSearcher.Get())
                                 {
                                     if (sd["Name"] != null && sd["DeviceID"] != null)
                                     {
@@ -57,7 +57,7 @@ namespace iTuner
 
                                         if (audioDeviceID.Split(new[] { '\\' }).Length == 3 && audioDeviceID.Split(new[] { '\\' })[1].Split(new[] { '&' }).Length == 3)
                                         {
-                                            foreach (ManagementObject mo in dfsrc.Get())
+                                            foreach (ManagementObject mo in usbSearcher.Get())
                                             {
                                                 if (mo["Name"] != null && mo["DeviceID"] != null && mo["Name"].ToString().ToLower().Contains("usb composite device"))
                                                 {
