@@ -16,7 +16,7 @@ namespace iTuner
         {
         }
 
-        private static readonly object devices = new object();
+        private static readonly object devicesLock = new object();
 
         private static volatile USBAudioDeviceItems instance = null;
      
@@ -31,7 +31,7 @@ namespace iTuner
 
                     if (instance == null)
                     {
-                        lock (devices)
+                        lock (devicesLock)
                         {
                             if (instance == null)
                             {
